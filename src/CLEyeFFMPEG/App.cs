@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace CLEyeFFMPEG {
+    public partial class App : Application {
+
+    }
+}
