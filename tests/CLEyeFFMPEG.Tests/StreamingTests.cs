@@ -62,16 +62,25 @@ namespace CLEyeFFMPEG.Tests {
             Assert.True(int.Parse(fields[3]) > 0);
         }
 
-        [Fact]
-        public void EncoderFailuresAreSwallowedWhenNothingListens() {
+        // The encoder exits at once when nothing listens, and does not start when ffmpeg is not on PATH.
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void EncoderFailuresAreSwallowed(bool ffmpegOnPath) {
             object raised = null;
             UnhandledExceptionEventHandler onCaptureFault = (_, e) => raised = e.ExceptionObject;
             AppDomain.CurrentDomain.UnhandledException += onCaptureFault;
-            var camera = OpenCamera(FreePort());
-            camera.Start();
-            Thread.Sleep(1000);
-            Assert.True(StopsWithin10Seconds(camera));
-            AppDomain.CurrentDomain.UnhandledException -= onCaptureFault;
+            var path = Environment.GetEnvironmentVariable("PATH");
+            if (!ffmpegOnPath) Environment.SetEnvironmentVariable("PATH", Path.GetTempPath());
+            try {
+                var camera = OpenCamera(FreePort());
+                camera.Start();
+                Thread.Sleep(1000);
+                Assert.True(StopsWithin10Seconds(camera));
+            } finally {
+                Environment.SetEnvironmentVariable("PATH", path);
+                AppDomain.CurrentDomain.UnhandledException -= onCaptureFault;
+            }
             Assert.Null(raised);
         }
     }
