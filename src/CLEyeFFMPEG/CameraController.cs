@@ -56,7 +56,9 @@ namespace CLEyeFFMPEG {
                     // The same buffer is reused for every frame, so WriteFrame must finish with it
                     // before the next copy.
                     Marshal.Copy(_framePtr, _buffer, 0, _frameSize);
-                    _streamer.WriteFrame(_buffer);
+                    // Nothing more can be streamed once the encoder stops taking frames.
+                    if (!_streamer.WriteFrame(_buffer))
+                        break;
                 }
             }
         }

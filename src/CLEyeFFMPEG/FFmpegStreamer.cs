@@ -31,14 +31,16 @@ namespace CLEyeFFMPEG {
 
         /// <summary>
         /// Writes block while the encoder's input pipe is full, which throttles the capture loop.
+        /// Returns false once a write fails, as when the encoder has exited.
         /// </summary>
-        public void WriteFrame(byte[] frame) {
+        public bool WriteFrame(byte[] frame) {
             try {
                 if (_stdin != null) {
                     _stdin.Write(frame, 0, frame.Length);
                     _stdin.Flush();
                 }
-            } catch { }
+                return true;
+            } catch { return false; }
         }
 
         /// <summary>
