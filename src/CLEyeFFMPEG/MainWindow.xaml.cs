@@ -31,8 +31,8 @@ namespace CLEyeFFMPEG {
                 // The input size and rate here must match the camera's VGA colour frames at 15
                 // fps, or the encoder misreads frame boundaries. Each index gets its own stream,
                 // camera0, camera1 and so on.
-                var ffmpegArgs = $"-f rawvideo -pixel_format bgra -video_size 640x480 -framerate 15 -i - "
-                               + $"-c:v libx264 -preset ultrafast -tune zerolatency -pix_fmt yuv420p " + $"-f flv \"rtmp://{ip}/camera{i}\"";
+                var ffmpegArgs = "-f rawvideo -pixel_format bgra -video_size 640x480 -framerate 15 -i - "
+                               + $"-c:v libx264 -preset ultrafast -tune zerolatency -pix_fmt yuv420p -f flv \"rtmp://{ip}/camera{i}\"";
                 var cam = new CameraController(uuid, CLEyeCameraColorMode.CLEYE_COLOR,
                                                CLEyeCameraResolution.CLEYE_VGA, 15, ffmpegArgs);
                 cam.Start();
